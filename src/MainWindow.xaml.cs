@@ -1297,6 +1297,8 @@ namespace HmSkClock
             imgRect[nImgTrack].Height = 20;
             Image imgtmp = (Image)mainCanvas.Children[nImgTrack];
             imgtmp.Opacity = 0.01;
+            imgtmp.MouseEnter += (s, e) => { isWantSizeChange = true; };     // つまみの上ではリサイズ
+            imgtmp.MouseLeave += (s, e) => { isWantSizeChange = false; };
 
         }
 
@@ -1798,7 +1800,7 @@ namespace HmSkClock
                             }
                             else
                             {
-                                if (today <= sday || today >= eday)
+                                if (today >= sday || today <= eday)
                                 {
                                     isDateAllowed = true;
                                 }
