@@ -259,8 +259,8 @@ namespace HmSkClock
             this.Top = Properties.Settings.Default.PositionY;
             this.Left = Properties.Settings.Default.PositionX;
             ratio = Properties.Settings.Default.ratio;
-            isRandomEpisode = true;
-            isPeriodicEpisode = true;
+            isRandomEpisode = Properties.Settings.Default.isRandomEpisode;
+            isPeriodicEpisode = Properties.Settings.Default.isPeriodicEpisode;
             isNeglectTime = Properties.Settings.Default.isNeglectTime;
             isNeglectHoliday = Properties.Settings.Default.isNeglectHoliday;
             isNeglectSeason = Properties.Settings.Default.isNeglectSeason;
