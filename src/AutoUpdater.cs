@@ -35,11 +35,11 @@ namespace HmSkClock
                 );
                 if (result == MessageBoxResult.Yes)
                 {
-                    // Shutdown only queues the application's exit, so the Process.Start below
-                    // still runs and launches the newly updated assembly.
+                    // Shutdown only queues the application's exit, so the Restart below still
+                    // runs and launches the updated version through the ClickOnce deployment.
                     Application.Current.Shutdown();
                     // 再起動
-                    Process.Start(System.Windows.Application.ResourceAssembly.Location);
+                    System.Windows.Forms.Application.Restart();
                 }
             }
         }
@@ -48,7 +48,7 @@ namespace HmSkClock
         private void onCheckForUpdateCompleted(object sender, System.Deployment.Application.CheckForUpdateCompletedEventArgs e)
         {
             // アップデートの確認でアップデート対象が見つかった場合はアップデート処理を実行
-            if (e.UpdateAvailable)
+            if (!e.Cancelled && e.Error == null && e.UpdateAvailable)
             {
                 // The download also runs in the background; onUpdateCompleted asks about a restart
                 // only after it succeeds.
