@@ -226,7 +226,7 @@ namespace HmSkClock
         public MainWindow()
         {
             InitializeComponent();
-            AutoUpdaterDotNET.AutoUpdater.Start("http://clock-updates.example/hmskclockwin.xml", true, 1, AutoUpdaterDotNET.AutoUpdater.RemindLaterFormat.Days);
+            AutoUpdaterDotNET.AutoUpdater.Start("https://clock-updates.example/hmskclockwin.xml", true, 1, AutoUpdaterDotNET.AutoUpdater.RemindLaterFormat.Days);
             MakeImagePath();
             CreateImage();
             CreateClock();
@@ -1119,7 +1119,7 @@ namespace HmSkClock
             Canvas.SetZIndex(img4, 2);
 
             Canvas.SetTop(img5, 0);
-            Canvas.SetZIndex(img4, 1);
+            Canvas.SetZIndex(img5, 1);
 
             Canvas.SetTop(img6, 0);
             Canvas.SetZIndex(img6, 4);
@@ -1579,7 +1579,7 @@ namespace HmSkClock
         //
         public void startEpisode()
         {
-            if (isSerifMode == true) return;
+            if (isSerifMode == true || episode.Count == 0) return;
             int hour = DateTime.Now.Hour;
             if (hour > 2 && hour < 7)
             {
