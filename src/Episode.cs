@@ -54,7 +54,7 @@ namespace HmSkClock
             ms.Read(value, 0, value.Length);
 
             p.IV = new_iv;
-            p.CreateDecryptor();
+            p.CreateDecryptor().Dispose();
             using (ICryptoTransform decryptor = p.CreateDecryptor())
             {
                 // A wrong key, a wrong IV or a truncated file makes the padding check fail, and
@@ -62,6 +62,7 @@ namespace HmSkClock
                 byte[] result = decryptor.TransformFinalBlock(value, 0, value.Length);
                     json = Encoding.UTF8.GetString(result);
             }
+            p.Dispose();
 
             // The decrypted UTF-8 text must be a single JSON object. If it parses to null,
             // episodeinfo stays null and actions stays empty.
