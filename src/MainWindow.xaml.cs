@@ -43,7 +43,7 @@ namespace HmSkClock
         private const int APRILFOOL = 17;
         private const int TANABATA = 18;
         private const int OBON = 19;
-        private const int HALOWEEN = 20;
+        private const int HALLOWEEN = 20;
         private const int CHRISTMAS = 21;
         private const int OHMISOKA = 22;
         private const int CHRISTMAS_EVE = 23;
@@ -372,14 +372,14 @@ namespace HmSkClock
                 if (dy / dx < 0)
                 {
                     this.Width = _startWidth + dx;
-                    this.Height = _startHeight + (dx / 400.0 * 360.0);
+                    this.Height = _startHeight + (dx / defCanvasWidth * defCanvasHeight);
                     this.Top = _startTop - dx;
                 }
                 else
                 {
-                    this.Width = _startWidth + (dy / 360.0 * 400.0);
+                    this.Width = _startWidth + (dy / defCanvasHeight * defCanvasWidth);
                     this.Height = _startHeight + dy;
-                    this.Top = _startTop - (dy / 360.0 * 400.0);
+                    this.Top = _startTop - (dy / defCanvasHeight * defCanvasWidth);
                 }
 
                 ratio = this.Width / defCanvasWidth;
@@ -531,11 +531,11 @@ namespace HmSkClock
             strTimer2 += youbi;
 
             tb.FontFamily = new FontFamily("Meiryo UI");
-            tb.FontSize = 36.0;
+            tb.FontSize = defTimeFontSize;
             tb.Text = strTimer;
 
             tb2.FontFamily = new FontFamily("Meiryo UI");
-            tb2.FontSize = 16.0;
+            tb2.FontSize = defDateFontSize;
             tb2.Text = strTimer2;
 
             Canvas.SetTop(tb, imgRect[nImgClock].Top + 10);
@@ -907,7 +907,7 @@ namespace HmSkClock
             Image img = (Image)mainCanvas.Children[nImgHimaAse];
 
             img.BeginAnimation(Canvas.TopProperty, null);
-            Canvas.SetTop(img, Canvas.GetTop(img) + 50 * ratio);
+            Canvas.SetTop(img, Canvas.GetTop(img) + defAseDy * ratio);
         }
 
         private void HideHimaAse()
@@ -958,7 +958,7 @@ namespace HmSkClock
         {
             Image img = (Image)mainCanvas.Children[nImgSakuAse];
             img.BeginAnimation(Canvas.TopProperty, null);
-            Canvas.SetTop(img, Canvas.GetTop(img) + 50 * ratio);
+            Canvas.SetTop(img, Canvas.GetTop(img) + defAseDy * ratio);
         }
 
         private void HideSakuAse()
@@ -2134,11 +2134,11 @@ namespace HmSkClock
                 int speaker = 0;
                 if (strSpeaker == "sakurako")
                 {
-                    speaker = 2;
+                    speaker = SAKURAKO;
                 }
                 else if (strSpeaker == "himawari")
                 {
-                    speaker = 1;
+                    speaker = HIMAWARI;
                 }
                 double duration = episode["duration"];
                 if (duration > 20.0)
@@ -2353,132 +2353,132 @@ namespace HmSkClock
             // 元旦
             if (month == 1 && day == 1)
             {
-                this.startHolidaySerifMode(0);
+                this.startHolidaySerifMode(GANTAN);
                 return true;
             }
 
             // 成人の日
             if (month == 1 && youbi == 1 && day >= 8 && day <= 14)
             {
-                this.startHolidaySerifMode(1);
+                this.startHolidaySerifMode(SEIJIN);
                 return true;
             }
 
             // 建国記念の日
             if (month == 2 && day == 11)
             {
-                this.startHolidaySerifMode(2);
+                this.startHolidaySerifMode(KENKOKU);
                 return true;
             }
 
             // 春分の日
             if (month == 3 && day == nSyunbun[year - 2000])
             {
-                this.startHolidaySerifMode(3);
+                this.startHolidaySerifMode(SYUNBUN);
                 return true;
             }
             if (month == 3 && day == nSyunbun[year - 2000] + 1 && youbi == 1)
             {
-                this.startHolidaySerifMode(3);
+                this.startHolidaySerifMode(SYUNBUN);
                 return true;
             }
 
             // 昭和の日
             if (month == 4 && day == 29)
             {
-                this.startHolidaySerifMode(4);
+                this.startHolidaySerifMode(SHOWA);
                 return true;
             }
 
             // 憲法記念日
             if (month == 5 && day == 3)
             {
-                this.startHolidaySerifMode(5);
+                this.startHolidaySerifMode(KENPO);
                 return true;
             }
 
             // みどりの日
             if (month == 5 && day == 4)
             {
-                this.startHolidaySerifMode(6);
+                this.startHolidaySerifMode(MIDORI);
                 return true;
             }
 
             // 子供の日
             if (month == 5 && day == 5)
             {
-                this.startHolidaySerifMode(7);
+                this.startHolidaySerifMode(KODOMO);
                 return true;
             }
 
             // 振替休日
             if (month == 5 && day == 6 && youbi == 1)
             {
-                this.startHolidaySerifMode(8);
+                this.startHolidaySerifMode(GW);
                 return true;
             }
             if (month == 5 && day == 6 && youbi == 2)
             {
-                this.startHolidaySerifMode(8);
+                this.startHolidaySerifMode(GW);
                 return true;
             }
             if (month == 5 && day == 6 && youbi == 3)
             {
-                this.startHolidaySerifMode(8);
+                this.startHolidaySerifMode(GW);
                 return true;
             }
 
             // 海の日
             if (month == 7 && youbi == 1 && day >= 15 && day <= 21)
             {
-                this.startHolidaySerifMode(9);
+                this.startHolidaySerifMode(UMI);
                 return true;
             }
 
             // 秋分の日
             if (month == 9 && day == nSyubun[year - 2000])
             {
-                this.startHolidaySerifMode(10);
+                this.startHolidaySerifMode(SYUBUN);
                 return true;
             }
             if (month == 9 && day == nSyubun[year - 2000] + 1 && youbi == 1)
             {
-                this.startHolidaySerifMode(10);
+                this.startHolidaySerifMode(SYUBUN);
                 return true;
             }
 
             // 敬老の日
             if (month == 9 && youbi == 1 && day >= 15 && day <= 21)
             {
-                this.startHolidaySerifMode(11);
+                this.startHolidaySerifMode(KEIRO);
                 return true;
             }
 
             // 体育の日
             if (month == 10 && youbi == 1 && day >= 8 && day <= 14)
             {
-                this.startHolidaySerifMode(12);
+                this.startHolidaySerifMode(TAIIKU);
                 return true;
             }
 
             // 文化の日
             if (month == 11 && day == 3)
             {
-                this.startHolidaySerifMode(13);
+                this.startHolidaySerifMode(BUNKA);
                 return true;
             }
 
             // 勤労感謝の日
             if (month == 11 && day == 23)
             {
-                this.startHolidaySerifMode(14);
+                this.startHolidaySerifMode(KINRO);
                 return true;
             }
 
             // 天皇誕生日
             if (month == 12 && day == 23)
             {
-                this.startHolidaySerifMode(15);
+                this.startHolidaySerifMode(TENNO);
                 return true;
             }
 
@@ -2486,7 +2486,7 @@ namespace HmSkClock
             if (month == 3 && day == 3)
             {
 
-                this.startHolidaySerifMode(16);
+                this.startHolidaySerifMode(HINAMATSURI);
                 return true;
             }
 
@@ -2494,7 +2494,7 @@ namespace HmSkClock
             if (month == 4 && day == 1)
             {
 
-                this.startHolidaySerifMode(17);
+                this.startHolidaySerifMode(APRILFOOL);
                 return true;
             }
 
@@ -2502,7 +2502,7 @@ namespace HmSkClock
             if (month == 7 && day == 7)
             {
 
-                this.startHolidaySerifMode(18);
+                this.startHolidaySerifMode(TANABATA);
                 return true;
             }
 
@@ -2510,7 +2510,7 @@ namespace HmSkClock
             if (month == 8 && day == 15)
             {
 
-                this.startHolidaySerifMode(19);
+                this.startHolidaySerifMode(OBON);
                 return true;
             }
 
@@ -2518,7 +2518,7 @@ namespace HmSkClock
             if (month == 10 && day == 31)
             {
 
-                this.startHolidaySerifMode(20);
+                this.startHolidaySerifMode(HALLOWEEN);
                 return true;
             }
 
@@ -2526,14 +2526,14 @@ namespace HmSkClock
             if (month == 12 && day == 25)
             {
 
-                this.startHolidaySerifMode(21);
+                this.startHolidaySerifMode(CHRISTMAS);
                 return true;
             }
 
             // 大晦日
             if (month == 12 && day == 31)
             {
-                this.startHolidaySerifMode(22);
+                this.startHolidaySerifMode(OHMISOKA);
                 return true;
             }
 
@@ -2541,7 +2541,7 @@ namespace HmSkClock
             if (month == 12 && day == 24)
             {
 
-                this.startHolidaySerifMode(23);
+                this.startHolidaySerifMode(CHRISTMAS_EVE);
                 return true;
             }
 
@@ -2556,77 +2556,77 @@ namespace HmSkClock
             // あかり
             if (month == 7 && day == 24)
             {
-                this.startBirthdaySerifMode(0);
+                this.startBirthdaySerifMode(AKARI_DAY);
                 return true;
             }
 
             // ちなつ
             if (month == 11 && day == 6)
             {
-                this.startBirthdaySerifMode(1);
+                this.startBirthdaySerifMode(CHINATSU_DAY);
                 return true;
             }
 
             // 京子
             if (month == 3 && day == 28)
             {
-                this.startBirthdaySerifMode(2);
+                this.startBirthdaySerifMode(KYOKO_DAY);
                 return true;
             }
 
             // 結衣
             if (month == 4 && day == 22)
             {
-                this.startBirthdaySerifMode(3);
+                this.startBirthdaySerifMode(YUI_DAY);
                 return true;
             }
 
             // 綾乃
             if (month == 1 && day == 20)
             {
-                this.startBirthdaySerifMode(4);
+                this.startBirthdaySerifMode(AYANO_DAY);
                 return true;
             }
 
             // 千歳
             if (month == 3 && day == 10)
             {
-                this.startBirthdaySerifMode(5);
+                this.startBirthdaySerifMode(CHITOSE_DAY);
                 return true;
             }
 
             // 櫻子
             if (month == 9 && day == 7)
             {
-                this.startBirthdaySerifMode(6);
+                this.startBirthdaySerifMode(SAKURAKO_DAY);
                 return true;
             }
 
             // 向日葵
             if (month == 6 && day == 16)
             {
-                this.startBirthdaySerifMode(7);
+                this.startBirthdaySerifMode(HIMAWARI_DAY);
                 return true;
             }
 
             // りせ
             if (month == 5 && day == 23)
             {
-                this.startBirthdaySerifMode(9);
+                this.startBirthdaySerifMode(RISE_DAY);
                 return true;
             }
 
             // なな
             if (month == 6 && day == 21)
             {
-                this.startBirthdaySerifMode(10);
+                this.startBirthdaySerifMode(NANA_DAY);
                 return true;
             }
 
             // なでしこ
             if (month == 1 && day == 21)
             {
-                this.startBirthdaySerifMode(11);
+                this.startBirthdaySerifMode(NADESHIKO_DAY);
                 return true;
             }
             return false;
@@ -2652,18 +2652,18 @@ namespace HmSkClock
         private void startBirthdaySerifMode(int birthday)
         {
             string[] strFileName = new string[12];
-            strFileName[0] = "akari.hmsk";
-            strFileName[1] = "chinatsu.hmsk";
-            strFileName[2] = "kyoko.hmsk";
-            strFileName[3] = "yui.hmsk";
-            strFileName[4] = "ayano.hmsk";
-            strFileName[5] = "chitose.hmsk";
-            strFileName[6] = "sakurako.hmsk";
-            strFileName[7] = "himawari.hmsk";
-            strFileName[8] = "chiduru.hmsk";
-            strFileName[9] = "rise.hmsk";
-            strFileName[10] = "nana.hmsk";
-            strFileName[11] = "nadeshiko.hmsk";
+            strFileName[AKARI_DAY] = "akari.hmsk";
+            strFileName[CHINATSU_DAY] = "chinatsu.hmsk";
+            strFileName[KYOKO_DAY] = "kyoko.hmsk";
+            strFileName[YUI_DAY] = "yui.hmsk";
+            strFileName[AYANO_DAY] = "ayano.hmsk";
+            strFileName[CHITOSE_DAY] = "chitose.hmsk";
+            strFileName[SAKURAKO_DAY] = "sakurako.hmsk";
+            strFileName[HIMAWARI_DAY] = "himawari.hmsk";
+            strFileName[CHIDURU_DAY] = "chiduru.hmsk";
+            strFileName[RISE_DAY] = "rise.hmsk";
+            strFileName[NANA_DAY] = "nana.hmsk";
+            strFileName[NADESHIKO_DAY] = "nadeshiko.hmsk";
 
 
 
@@ -2697,30 +2697,30 @@ namespace HmSkClock
         private void startHolidaySerifMode(int holiday)
         {
             string[] strFileName = new string[24];
-            strFileName[0] = "gantan.hmsk";
-            strFileName[1] = "seijin.hmsk";
-            strFileName[2] = "kenkoku.hmsk";
-            strFileName[3] = "syunbun.hmsk";
-            strFileName[4] = "showa.hmsk";
-            strFileName[5] = "kenpo.hmsk";
-            strFileName[6] = "midori.hmsk";
-            strFileName[7] = "kodomo.hmsk";
-            strFileName[8] = "gw.hmsk";
-            strFileName[9] = "umi.hmsk";
-            strFileName[10] = "syubun.hmsk";
-            strFileName[11] = "keiro.hmsk";
-            strFileName[12] = "taiiku.hmsk";
-            strFileName[13] = "bunka.hmsk";
-            strFileName[14] = "kinro.hmsk";
-            strFileName[15] = "tenno.hmsk";
-            strFileName[16] = "hinamatsuri.hmsk";
-            strFileName[17] = "aprilfool.hmsk";
-            strFileName[18] = "tanabata.hmsk";
-            strFileName[19] = "obon.hmsk";
-            strFileName[20] = "halloween.hmsk";
-            strFileName[21] = "christmas.hmsk";
-            strFileName[22] = "ohmisoka.hmsk";
-            strFileName[23] = "christmas_eve.hmsk";
+            strFileName[GANTAN] = "gantan.hmsk";
+            strFileName[SEIJIN] = "seijin.hmsk";
+            strFileName[KENKOKU] = "kenkoku.hmsk";
+            strFileName[SYUNBUN] = "syunbun.hmsk";
+            strFileName[SHOWA] = "showa.hmsk";
+            strFileName[KENPO] = "kenpo.hmsk";
+            strFileName[MIDORI] = "midori.hmsk";
+            strFileName[KODOMO] = "kodomo.hmsk";
+            strFileName[GW] = "gw.hmsk";
+            strFileName[UMI] = "umi.hmsk";
+            strFileName[SYUBUN] = "syubun.hmsk";
+            strFileName[KEIRO] = "keiro.hmsk";
+            strFileName[TAIIKU] = "taiiku.hmsk";
+            strFileName[BUNKA] = "bunka.hmsk";
+            strFileName[KINRO] = "kinro.hmsk";
+            strFileName[TENNO] = "tenno.hmsk";
+            strFileName[HINAMATSURI] = "hinamatsuri.hmsk";
+            strFileName[APRILFOOL] = "aprilfool.hmsk";
+            strFileName[TANABATA] = "tanabata.hmsk";
+            strFileName[OBON] = "obon.hmsk";
+            strFileName[HALLOWEEN] = "halloween.hmsk";
+            strFileName[CHRISTMAS] = "christmas.hmsk";
+            strFileName[OHMISOKA] = "ohmisoka.hmsk";
+            strFileName[CHRISTMAS_EVE] = "christmas_eve.hmsk";
 
 
             Assembly assembly = Assembly.GetExecutingAssembly();
