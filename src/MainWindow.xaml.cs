@@ -230,7 +230,7 @@ namespace HmSkClock
             MakeImagePath();
             CreateImage();
             CreateClock();
-            this.KeyDown += new KeyEventHandler(_window1_KeyDown);
+            this.KeyDown += new KeyEventHandler(MainWindow_KeyDown);
             this.MouseLeftButtonDown += new MouseButtonEventHandler(MainWindow_MouseLeftButtonDown);
             this.MouseLeftButtonUp += new MouseButtonEventHandler(MainWindow_MouseLeftButtonUp);
             this.MouseMove += new MouseEventHandler(MainWindow_MouseMove);
@@ -747,7 +747,7 @@ namespace HmSkClock
             }
         }
 
-        public void ChangeSakuaAse()
+        public void ChangeSakuAse()
         {
             if (isSakuAse == true)
             {
@@ -1017,33 +1017,33 @@ namespace HmSkClock
             Image img17 = new Image();
 
             //// 元になる画像
-            BitmapImage biBase = HmskpToImage2("skhmbase.hmskp");
-            BitmapImage biTrack = HmskpToImage2("track.hmskp");
+            BitmapImage biBase = HmskpResourceToImage("skhmbase.hmskp");
+            BitmapImage biTrack = HmskpResourceToImage("track.hmskp");
 
             //// マウス
-            BitmapImage biHimaMouse = HmskpToImage2(pathHimaMouse[nHimaMouse]);
-            BitmapImage biSakuMouse = HmskpToImage2(pathSakuMouse[nSakuMouse]);
+            BitmapImage biHimaMouse = HmskpResourceToImage(pathHimaMouse[nHimaMouse]);
+            BitmapImage biSakuMouse = HmskpResourceToImage(pathSakuMouse[nSakuMouse]);
 
             //// 眉毛
-            BitmapImage biHimaEyebrow = HmskpToImage2(pathHimaEyebrow[nHimaEyebrow]);
-            BitmapImage biSakuEyebrow = HmskpToImage2(pathSakuEyebrow[nSakuEyebrow]);
+            BitmapImage biHimaEyebrow = HmskpResourceToImage(pathHimaEyebrow[nHimaEyebrow]);
+            BitmapImage biSakuEyebrow = HmskpResourceToImage(pathSakuEyebrow[nSakuEyebrow]);
 
             //// 目
-            BitmapImage biHimaEye = HmskpToImage2(pathHimaEye[nHimaEye]);
-            BitmapImage biSakuEye = HmskpToImage2(pathSakuEye[nSakuEye]);
+            BitmapImage biHimaEye = HmskpResourceToImage(pathHimaEye[nHimaEye]);
+            BitmapImage biSakuEye = HmskpResourceToImage(pathSakuEye[nSakuEye]);
 
             //// ほっぺ
-            BitmapImage biHimaCheek = HmskpToImage2(pathHimaCheek[nHimaCheek]);
-            BitmapImage biSakuCheek = HmskpToImage2(pathSakuCheek[nSakuCheek]);
+            BitmapImage biHimaCheek = HmskpResourceToImage(pathHimaCheek[nHimaCheek]);
+            BitmapImage biSakuCheek = HmskpResourceToImage(pathSakuCheek[nSakuCheek]);
 
             //// 時計
-            BitmapImage biClock = HmskpToImage2("clock3.hmskp");
+            BitmapImage biClock = HmskpResourceToImage("clock3.hmskp");
 
             //// 汗
-            BitmapImage biAse = HmskpToImage2(pathAse[0]);
+            BitmapImage biAse = HmskpResourceToImage(pathAse[0]);
 
             //// ぷんすか
-            BitmapImage biPunsuka = HmskpToImage2(pathPunsuka[0]);
+            BitmapImage biPunsuka = HmskpResourceToImage(pathPunsuka[0]);
 
             img.Source = biBase;
             img9.Source = biTrack;
@@ -1247,7 +1247,7 @@ namespace HmSkClock
             Canvas.SetLeft(img8, 220.0);
             Canvas.SetTop(img8, 270.0);
 
-            BitmapImage biTere1 = HmskpToImage2(pathHimaTere[0]);
+            BitmapImage biTere1 = HmskpResourceToImage(pathHimaTere[0]);
             img16.Source = biTere1;
 
             img16.Height = mainCanvas.Height;
@@ -1267,7 +1267,7 @@ namespace HmSkClock
                 mainCanvas.Children[nImgHimaTere].Visibility = System.Windows.Visibility.Hidden;
             }
 
-            BitmapImage biTere2 = HmskpToImage2(pathSakuTere[0]);
+            BitmapImage biTere2 = HmskpResourceToImage(pathSakuTere[0]);
             img17.Source = biTere2;
             img17.Height = mainCanvas.Height;
 
@@ -1351,7 +1351,7 @@ namespace HmSkClock
             }
         }
 
-        private BitmapImage HmskpToImage2(string filepath)
+        private BitmapImage HmskpResourceToImage(string filepath)
         {
             AesCryptoServiceProvider aesProvider = new AesCryptoServiceProvider();
             aesProvider.BlockSize = 128;
@@ -1408,7 +1408,7 @@ namespace HmSkClock
             //// マウス口
             if (isHimaMouseChanged == true)
             {
-                BitmapImage biHimaMouse = HmskpToImage2(pathHimaMouse[nHimaMouse]);
+                BitmapImage biHimaMouse = HmskpResourceToImage(pathHimaMouse[nHimaMouse]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgHimaMouse];
                 tmpImg.Source = biHimaMouse;
                 isHimaMouseChanged = false;
@@ -1416,7 +1416,7 @@ namespace HmSkClock
 
             if (isSakuMouseChanged == true)
             {
-                BitmapImage biSakuMouse = HmskpToImage2(pathSakuMouse[nSakuMouse]);
+                BitmapImage biSakuMouse = HmskpResourceToImage(pathSakuMouse[nSakuMouse]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgSakuMouse];
                 tmpImg.Source = biSakuMouse;
                 isSakuMouseChanged = false;
@@ -1425,7 +1425,7 @@ namespace HmSkClock
             //// 眉毛更新
             if (isHimaEyebrowChanged == true)
             {
-                BitmapImage biHimaEyebrow = HmskpToImage2(pathHimaEyebrow[nHimaEyebrow]);
+                BitmapImage biHimaEyebrow = HmskpResourceToImage(pathHimaEyebrow[nHimaEyebrow]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgHimaEyebrow];
                 tmpImg.Source = biHimaEyebrow;
                 isHimaEyebrowChanged = false;
@@ -1433,7 +1433,7 @@ namespace HmSkClock
 
             if (isSakuEyebrowChanged == true)
             {
-                BitmapImage biSakuEyebrow = HmskpToImage2(pathSakuEyebrow[nSakuEyebrow]);
+                BitmapImage biSakuEyebrow = HmskpResourceToImage(pathSakuEyebrow[nSakuEyebrow]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgSakuEyebrow];
                 tmpImg.Source = biSakuEyebrow;
                 isSakuEyebrowChanged = false;
@@ -1442,7 +1442,7 @@ namespace HmSkClock
             //// 目
             if (isHimaEyeChanged == true)
             {
-                BitmapImage biHimaEye = HmskpToImage2(pathHimaEye[nHimaEye]);
+                BitmapImage biHimaEye = HmskpResourceToImage(pathHimaEye[nHimaEye]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgHimaEye];
                 tmpImg.Source = biHimaEye;
                 isHimaEyeChanged = false;
@@ -1450,7 +1450,7 @@ namespace HmSkClock
 
             if (isSakuEyeChanged == true)
             {
-                BitmapImage biSakuEye = HmskpToImage2(pathSakuEye[nSakuEye]);
+                BitmapImage biSakuEye = HmskpResourceToImage(pathSakuEye[nSakuEye]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgSakuEye];
                 tmpImg.Source = biSakuEye;
                 isSakuEyeChanged = false;
@@ -1459,7 +1459,7 @@ namespace HmSkClock
             //// ほっぺ
             if (isHimaCheekChanged == true)
             {
-                BitmapImage biHimaCheek = HmskpToImage2(pathHimaCheek[nHimaCheek]);
+                BitmapImage biHimaCheek = HmskpResourceToImage(pathHimaCheek[nHimaCheek]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgHimaCheek];
                 tmpImg.Source = biHimaCheek;
                 isHimaCheekChanged = false;
@@ -1467,7 +1467,7 @@ namespace HmSkClock
 
             if (isSakuCheekChanged == true)
             {
-                BitmapImage biSakuCheek = HmskpToImage2(pathSakuCheek[nSakuCheek]);
+                BitmapImage biSakuCheek = HmskpResourceToImage(pathSakuCheek[nSakuCheek]);
                 Image tmpImg = (Image)mainCanvas.Children[nImgSakuCheek];
                 tmpImg.Source = biSakuCheek;
                 isSakuCheekChanged = false;
@@ -1563,7 +1563,7 @@ namespace HmSkClock
         //
         /// キー
         //
-        void _window1_KeyDown(object sender, KeyEventArgs e)
+        void MainWindow_KeyDown(object sender, KeyEventArgs e)
         {
             Key key = e.Key;
             switch (key)
@@ -2040,28 +2040,28 @@ namespace HmSkClock
             int day = dt.Day;
             int month = dt.Month;
 
-            int daySeuence = (month - 1) * 31 + day;
+            int daySequence = (month - 1) * 31 + day;
 
             // 冬季休業
-            if (daySeuence <= 7)
+            if (daySequence <= 7)
             {
                 return true;
             }
 
             // 春季休業
-            if (daySeuence >= 87 && daySeuence <= 100)
+            if (daySequence >= 87 && daySequence <= 100)
             {
                 return true;
             }
 
             // 夏季休業
-            if (daySeuence >= 207 && daySeuence <= 248)
+            if (daySequence >= 207 && daySequence <= 248)
             {
                 return true;
             }
 
             // 冬季休業（年末）
-            if (daySeuence >= 366)
+            if (daySequence >= 366)
             {
                 return true;
             }
@@ -2123,14 +2123,14 @@ namespace HmSkClock
 
             int nLoop;
             nLoop = 0;
-            foreach (var episode in (dat["serifs"]))
+            foreach (var serif in dat["serifs"])
             {
-                string strSerif = episode["serif"];
+                string strSerif = serif["serif"];
                 if (strSerif.Length > 256)
                 {
                     strSerif = strSerif.Remove(256);
                 }
-                string strSpeaker = episode["speaker"];
+                string strSpeaker = serif["speaker"];
                 int speaker = 0;
                 if (strSpeaker == "sakurako")
                 {
@@ -2140,83 +2140,83 @@ namespace HmSkClock
                 {
                     speaker = HIMAWARI;
                 }
-                double duration = episode["duration"];
+                double duration = serif["duration"];
                 if (duration > 20.0)
                 {
                     duration = 20.0;
                 }
-                double nextTime = episode["nextTime"];
+                double nextTime = serif["nextTime"];
                 if (nextTime > 20.0)
                 {
                     nextTime = 20.0;
                 }
-                int himaEye = ((int)episode["himaEye"]);
+                int himaEye = ((int)serif["himaEye"]);
                 if (himaEye < -1 || himaEye >= this.pathHimaEye.Length)
                 {
                     himaEye = -1;
                 }
-                int himaEyebrow = ((int)episode["himaEyebrow"]);
+                int himaEyebrow = ((int)serif["himaEyebrow"]);
                 if (himaEyebrow < -1 || himaEyebrow >= this.pathHimaEyebrow.Length)
                 {
                     himaEyebrow = -1;
                 }
-                int himaMouse = ((int)episode["himaMouse"]);
+                int himaMouse = ((int)serif["himaMouse"]);
                 if (himaMouse < -1 || himaMouse >= this.pathHimaMouse.Length)
                 {
                     himaMouse = -1;
                 }
-                int himaCheek = ((int)episode["himaCheek"]);
+                int himaCheek = ((int)serif["himaCheek"]);
                 if (himaCheek < -1 || himaCheek > this.pathHimaCheek.Length)
                 {
                     himaCheek = -1;
                 }
 
-                int himaTere = ((int)episode["himaTere"]);
+                int himaTere = ((int)serif["himaTere"]);
                 if (himaTere < -1 || himaTere > this.pathHimaTere.Length)
                 {
                     himaTere = -1;
                 }
-                int sakuEye = ((int)episode["sakuEye"]);
+                int sakuEye = ((int)serif["sakuEye"]);
                 if (sakuEye < -1 || sakuEye >= this.pathSakuEye.Length)
                 {
                     sakuEye = -1;
                 }
-                int sakuEyebrow = ((int)episode["sakuEyebrow"]);
+                int sakuEyebrow = ((int)serif["sakuEyebrow"]);
                 if (sakuEyebrow < -1 || sakuEyebrow >= this.pathSakuEyebrow.Length)
                 {
                     sakuEyebrow = -1;
                 }
-                int sakuMouse = ((int)episode["sakuMouse"]);
+                int sakuMouse = ((int)serif["sakuMouse"]);
                 if (sakuMouse < -1 || sakuMouse >= this.pathSakuMouse.Length)
                 {
                     sakuMouse = -1;
                 }
-                int sakuCheek = ((int)episode["sakuCheek"]);
+                int sakuCheek = ((int)serif["sakuCheek"]);
                 if (sakuCheek < -1 || sakuCheek > this.pathSakuCheek.Length)
                 {
                     sakuCheek = -1;
                 }
-                int sakuTere = ((int)episode["sakuTere"]);
+                int sakuTere = ((int)serif["sakuTere"]);
                 if (sakuTere < -1 || sakuTere > this.pathSakuTere.Length)
                 {
                     sakuTere = -1;
                 }
-                int sakuAse = ((int)episode["sakuAse"]);
+                int sakuAse = ((int)serif["sakuAse"]);
                 if (sakuAse < -1 || sakuAse > 1)
                 {
                     sakuAse = -1;
                 }
-                int himaAse = ((int)episode["himaAse"]);
+                int himaAse = ((int)serif["himaAse"]);
                 if (himaAse < -1 || himaAse > 1)
                 {
                     himaAse = -1;
                 }
-                int sakuPunsuka = ((int)episode["sakuPunsuka"]);
+                int sakuPunsuka = ((int)serif["sakuPunsuka"]);
                 if (sakuPunsuka < -1 || sakuPunsuka > 1)
                 {
                     sakuPunsuka = -1;
                 }
-                int himaPunsuka = ((int)episode["himaPunsuka"]);
+                int himaPunsuka = ((int)serif["himaPunsuka"]);
                 if (himaPunsuka < -1 || himaPunsuka > 1)
                 {
                     himaPunsuka = -1;
