@@ -266,8 +266,7 @@ namespace HmSkClock
             isNeglectSeason = Properties.Settings.Default.isNeglectSeason;
             resizeWindow();
 
-            bool tmp = Properties.Settings.Default.isTopMost;
-            if (tmp == true)
+            if (Properties.Settings.Default.isTopMost == true)
             {
                 isTopMost.IsChecked = true;
                 this.Topmost = true;
@@ -421,7 +420,7 @@ namespace HmSkClock
             }
 
             /// 時刻変更
-            if (oldHour != (DateTime.Now.Hour))     // 時が代わったら
+            if (oldHour != DateTime.Now.Hour)     // 時が代わったら
             {
                 makeRandomEpisodeTimetable();       // ランダムセリフの生成
                 iRandomEpisode = 0;
@@ -434,7 +433,7 @@ namespace HmSkClock
                     }
                 }
             }
-            oldHour = (DateTime.Now.Hour);
+            oldHour = DateTime.Now.Hour;
 
             if (iRandomEpisode < numRandomEpisodePerHour)
             {
@@ -1295,10 +1294,9 @@ namespace HmSkClock
             imgRect[nImgTrack].Y = 260.0;
             imgRect[nImgTrack].Width = 20;
             imgRect[nImgTrack].Height = 20;
-            Image imgtmp = (Image)mainCanvas.Children[nImgTrack];
-            imgtmp.Opacity = 0.01;
-            imgtmp.MouseEnter += (s, e) => { isWantSizeChange = true; };     // つまみの上ではリサイズ
-            imgtmp.MouseLeave += (s, e) => { isWantSizeChange = false; };
+            img9.Opacity = 0.01;
+            img9.MouseEnter += (s, e) => { isWantSizeChange = true; };     // つまみの上ではリサイズ
+            img9.MouseLeave += (s, e) => { isWantSizeChange = false; };
 
         }
 
@@ -1565,8 +1563,7 @@ namespace HmSkClock
         //
         void MainWindow_KeyDown(object sender, KeyEventArgs e)
         {
-            Key key = e.Key;
-            switch (key)
+            switch (e.Key)
             {
                 case Key.Q:
                     Application.Current.Shutdown();
@@ -1812,7 +1809,7 @@ namespace HmSkClock
                         }
                         bool isDayOfWeekAllowed = false;
                         //// 曜日
-                        if (info.isSunday && (int)dtNow.DayOfWeek == 0)
+                        if (info.isSunday && dtNow.DayOfWeek == DayOfWeek.Sunday)
                         {
                             isDayOfWeekAllowed = true;
                         }
@@ -2071,20 +2068,20 @@ namespace HmSkClock
 
         public void makeRandomEpisodeTimetable()
         {
-            double interval = (double)60.0 / (double)numRandomEpisodePerHour;
+            double interval = 60.0 / numRandomEpisodePerHour;
             for (int ii = 0; ii < numRandomEpisodePerHour; ii++)
             {
-                int min = rnd.Next((int)(interval));
-                double sec = (double)ii * interval + (double)min;
-                if (sec < 3)
+                int min = rnd.Next((int)interval);
+                double minute = ii * interval + min;
+                if (minute < 3)
                 {
-                    sec = 3;
+                    minute = 3;
                 }
-                if (sec > 57)
+                if (minute > 57)
                 {
-                    sec = 57;
+                    minute = 57;
                 }
-                timeRandomEpisode[ii] = (int)sec;
+                timeRandomEpisode[ii] = (int)minute;
             }
             for (int jj = 1; jj < numRandomEpisodePerHour; jj++)
             {
@@ -2121,8 +2118,7 @@ namespace HmSkClock
                 return;
             }
 
-            int nLoop;
-            nLoop = 0;
+            int nLoop = 0;
             foreach (var serif in dat["serifs"])
             {
                 string strSerif = serif["serif"];
