@@ -122,7 +122,7 @@ namespace HmSkClock
         /// 画像サイズ調整
         //
         private double defCanvasHeight = 360;
-        private double defCanvasWidth = 400;
+        public double defCanvasWidth = 400;
         private double defImageHeight = 360;
         private double defImageWidth = 335;
         private double defAseHeight = 50;
@@ -151,7 +151,7 @@ namespace HmSkClock
         private double defSakuPunsukaY = 60;
         private double defAseDy = 50;
 
-        private double fontSerif = 16;
+        public double fontSerif = 16;
 
         //
         /// 表情パラメータ値保持

@@ -15,7 +15,6 @@ namespace HmSkClock
         //
         /// 吹き出しの位置・大きさ（ratio = 1 のとき）
         //
-        private double defCanvasWidth = 400;
         private double defHimaSerifX = 280;
         private double defSakuSerifX = 130;
         private double defSerifBottom = 10;
@@ -23,7 +22,6 @@ namespace HmSkClock
         private double defSerifPadding = 8;
         private double defSerifCorner = 10;
         private double defSerifBorder = 2;
-        private double fontSerif = 16;
 
         private MainWindow mainWindow;
         private DispatcherTimer closeTimer;
@@ -42,13 +40,13 @@ namespace HmSkClock
             this.mainWindow = mainWindow;
 
             serifText.Text = serif;
-            serifText.FontSize = fontSerif * ratio;
+            serifText.FontSize = mainWindow.fontSerif * ratio;
             serifText.MaxWidth = defSerifWidth * ratio;
             serifBorder.Padding = new Thickness(defSerifPadding * ratio);
             serifBorder.CornerRadius = new CornerRadius(defSerifCorner * ratio);
             serifBorder.BorderThickness = new Thickness(defSerifBorder * ratio);
 
-            double x = defCanvasWidth / 2;
+            double x = mainWindow.defCanvasWidth / 2;
             if (action.nSpeaker == HIMAWARI)
             {
                 x = defHimaSerifX;
